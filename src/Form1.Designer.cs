@@ -1,0 +1,457 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Fastboot_Tools_Alpha
+{
+    partial class Form1
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new Container();
+            this.connect_button = new Button();
+            this.disconnect_button = new Button();
+            this.phone_info_button = new Button();
+            this.credits_button = new Button();
+            this.reset_paths_button = new Button();
+            this.status_label = new Label();
+            this.model_label = new Label();
+            this.device_mode_label = new Label();
+            this.battery_level_label = new Label();
+            this.install_button = new Button();
+            this.install_path_box = new TextBox();
+            this.browse_install_button = new Button();
+            this.save_install_button = new Button();
+            this.push_button = new Button();
+            this.push_path_box = new TextBox();
+            this.browse_push_button = new Button();
+            this.save_push_button = new Button();
+            this.push_phone_label = new Label();
+            this.push_phone_box = new TextBox();
+            this.pull_button = new Button();
+            this.pull_path_box = new TextBox();
+            this.browse_pull_button = new Button();
+            this.save_pull_button = new Button();
+            this.pull_phone_label = new Label();
+            this.pull_phone_box = new TextBox();
+            this.adb_reboot_button = new Button();
+            this.adb_reboot_box = new ComboBox();
+            this.flash_boot_button = new Button();
+            this.boot_path_box = new TextBox();
+            this.browse_boot_button = new Button();
+            this.save_boot_button = new Button();
+            this.flash_system_button = new Button();
+            this.system_path_box = new TextBox();
+            this.browse_system_button = new Button();
+            this.save_system_button = new Button();
+            this.flash_recovery_button = new Button();
+            this.recovery_path_box = new TextBox();
+            this.browse_recovery_button = new Button();
+            this.save_recovery_button = new Button();
+            this.flash_userdata_button = new Button();
+            this.userdata_path_box = new TextBox();
+            this.browse_userdata_button = new Button();
+            this.save_userdata_button = new Button();
+            this.flash_APPSBL_button = new Button();
+            this.APPSBL_path_box = new TextBox();
+            this.browse_APPSBL_button = new Button();
+            this.erase_button = new Button();
+            this.erase_partition_box = new ComboBox();
+            this.wipe_button = new Button();
+            this.fastboot_reboot_button = new Button();
+            this.output_box = new TextBox();
+            this.refresh_timer = new Timer(this.components);
+            this.task_worker = new BackgroundWorker();
+            this.open_file_dialog = new OpenFileDialog();
+            this.folder_dialog = new FolderBrowserDialog();
+            this.SuspendLayout();
+            this.connect_button.Location = new Point(12, 12);
+            this.connect_button.Name = "connect_button";
+            this.connect_button.Size = new Size(100, 23);
+            this.connect_button.Text = "Connect";
+            this.connect_button.Click += new EventHandler(this.connect_button_Click);
+            this.disconnect_button.Location = new Point(118, 12);
+            this.disconnect_button.Name = "disconnect_button";
+            this.disconnect_button.Size = new Size(100, 23);
+            this.disconnect_button.Text = "Disconnect";
+            this.disconnect_button.Click += new EventHandler(this.disconnect_button_Click);
+            this.phone_info_button.Location = new Point(224, 12);
+            this.phone_info_button.Name = "phone_info_button";
+            this.phone_info_button.Size = new Size(100, 23);
+            this.phone_info_button.Text = "Phone info";
+            this.phone_info_button.Click += new EventHandler(this.phone_info_button_Click);
+            this.credits_button.Location = new Point(330, 12);
+            this.credits_button.Name = "credits_button";
+            this.credits_button.Size = new Size(100, 23);
+            this.credits_button.Text = "Credits";
+            this.credits_button.Click += new EventHandler(this.credits_button_Click);
+            this.reset_paths_button.Location = new Point(436, 12);
+            this.reset_paths_button.Name = "reset_paths_button";
+            this.reset_paths_button.Size = new Size(100, 23);
+            this.reset_paths_button.Text = "Reset paths";
+            this.reset_paths_button.Click += new EventHandler(this.reset_paths_button_Click);
+            this.status_label.Location = new Point(12, 48);
+            this.status_label.Name = "status_label";
+            this.status_label.Size = new Size(200, 17);
+            this.model_label.Location = new Point(218, 48);
+            this.model_label.Name = "model_label";
+            this.model_label.Size = new Size(220, 17);
+            this.device_mode_label.Location = new Point(444, 48);
+            this.device_mode_label.Name = "device_mode_label";
+            this.device_mode_label.Size = new Size(180, 17);
+            this.battery_level_label.Location = new Point(630, 48);
+            this.battery_level_label.Name = "battery_level_label";
+            this.battery_level_label.Size = new Size(180, 17);
+            this.install_button.Location = new Point(12, 76);
+            this.install_button.Name = "install_button";
+            this.install_button.Size = new Size(90, 23);
+            this.install_button.Text = "Install";
+            this.install_button.Click += new EventHandler(this.install_button_Click);
+            this.install_path_box.Location = new Point(108, 77);
+            this.install_path_box.Name = "install_path_box";
+            this.install_path_box.Size = new Size(300, 20);
+            this.install_path_box.ReadOnly = true;
+            this.browse_install_button.Location = new Point(414, 76);
+            this.browse_install_button.Name = "browse_install_button";
+            this.browse_install_button.Size = new Size(75, 23);
+            this.browse_install_button.Text = "Browse...";
+            this.browse_install_button.Click += new EventHandler(this.browse_install_button_Click);
+            this.save_install_button.Location = new Point(495, 76);
+            this.save_install_button.Name = "save_install_button";
+            this.save_install_button.Size = new Size(95, 23);
+            this.save_install_button.Text = "Save default";
+            this.save_install_button.Click += new EventHandler(this.save_install_button_Click);
+            this.push_button.Location = new Point(12, 106);
+            this.push_button.Name = "push_button";
+            this.push_button.Size = new Size(90, 23);
+            this.push_button.Text = "Push";
+            this.push_button.Click += new EventHandler(this.push_button_Click);
+            this.push_path_box.Location = new Point(108, 107);
+            this.push_path_box.Name = "push_path_box";
+            this.push_path_box.Size = new Size(300, 20);
+            this.push_path_box.ReadOnly = true;
+            this.browse_push_button.Location = new Point(414, 106);
+            this.browse_push_button.Name = "browse_push_button";
+            this.browse_push_button.Size = new Size(75, 23);
+            this.browse_push_button.Text = "Browse...";
+            this.browse_push_button.Click += new EventHandler(this.browse_push_button_Click);
+            this.save_push_button.Location = new Point(495, 106);
+            this.save_push_button.Name = "save_push_button";
+            this.save_push_button.Size = new Size(95, 23);
+            this.save_push_button.Text = "Save default";
+            this.save_push_button.Click += new EventHandler(this.save_push_button_Click);
+            this.push_phone_label.Location = new Point(596, 111);
+            this.push_phone_label.Name = "push_phone_label";
+            this.push_phone_label.Size = new Size(100, 17);
+            this.push_phone_label.Text = "to phone folder:";
+            this.push_phone_box.Location = new Point(700, 107);
+            this.push_phone_box.Name = "push_phone_box";
+            this.push_phone_box.Size = new Size(156, 20);
+            this.pull_button.Location = new Point(12, 136);
+            this.pull_button.Name = "pull_button";
+            this.pull_button.Size = new Size(90, 23);
+            this.pull_button.Text = "Pull";
+            this.pull_button.Click += new EventHandler(this.pull_button_Click);
+            this.pull_path_box.Location = new Point(108, 137);
+            this.pull_path_box.Name = "pull_path_box";
+            this.pull_path_box.Size = new Size(300, 20);
+            this.pull_path_box.ReadOnly = true;
+            this.browse_pull_button.Location = new Point(414, 136);
+            this.browse_pull_button.Name = "browse_pull_button";
+            this.browse_pull_button.Size = new Size(75, 23);
+            this.browse_pull_button.Text = "Browse...";
+            this.browse_pull_button.Click += new EventHandler(this.browse_pull_button_Click);
+            this.save_pull_button.Location = new Point(495, 136);
+            this.save_pull_button.Name = "save_pull_button";
+            this.save_pull_button.Size = new Size(95, 23);
+            this.save_pull_button.Text = "Save default";
+            this.save_pull_button.Click += new EventHandler(this.save_pull_button_Click);
+            this.pull_phone_label.Location = new Point(596, 141);
+            this.pull_phone_label.Name = "pull_phone_label";
+            this.pull_phone_label.Size = new Size(100, 17);
+            this.pull_phone_label.Text = "from phone path:";
+            this.pull_phone_box.Location = new Point(700, 137);
+            this.pull_phone_box.Name = "pull_phone_box";
+            this.pull_phone_box.Size = new Size(156, 20);
+            this.adb_reboot_button.Location = new Point(12, 166);
+            this.adb_reboot_button.Name = "adb_reboot_button";
+            this.adb_reboot_button.Size = new Size(90, 23);
+            this.adb_reboot_button.Text = "Reboot";
+            this.adb_reboot_button.Click += new EventHandler(this.adb_reboot_button_Click);
+            this.adb_reboot_box.Location = new Point(108, 167);
+            this.adb_reboot_box.Name = "adb_reboot_box";
+            this.adb_reboot_box.Size = new Size(300, 21);
+            this.adb_reboot_box.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.adb_reboot_box.Items.AddRange(new object[] {
+            "Reboot normally.",
+            "Reboot into recovery.",
+            "Reboot into bootloader."});
+            this.flash_boot_button.Location = new Point(12, 206);
+            this.flash_boot_button.Name = "flash_boot_button";
+            this.flash_boot_button.Size = new Size(90, 23);
+            this.flash_boot_button.Text = "Flash boot";
+            this.flash_boot_button.Click += new EventHandler(this.flash_boot_button_Click);
+            this.boot_path_box.Location = new Point(108, 207);
+            this.boot_path_box.Name = "boot_path_box";
+            this.boot_path_box.Size = new Size(300, 20);
+            this.boot_path_box.ReadOnly = true;
+            this.browse_boot_button.Location = new Point(414, 206);
+            this.browse_boot_button.Name = "browse_boot_button";
+            this.browse_boot_button.Size = new Size(75, 23);
+            this.browse_boot_button.Text = "Browse...";
+            this.browse_boot_button.Click += new EventHandler(this.browse_boot_button_Click);
+            this.save_boot_button.Location = new Point(495, 206);
+            this.save_boot_button.Name = "save_boot_button";
+            this.save_boot_button.Size = new Size(95, 23);
+            this.save_boot_button.Text = "Save default";
+            this.save_boot_button.Click += new EventHandler(this.save_boot_button_Click);
+            this.flash_system_button.Location = new Point(12, 236);
+            this.flash_system_button.Name = "flash_system_button";
+            this.flash_system_button.Size = new Size(90, 23);
+            this.flash_system_button.Text = "Flash system";
+            this.flash_system_button.Click += new EventHandler(this.flash_system_button_Click);
+            this.system_path_box.Location = new Point(108, 237);
+            this.system_path_box.Name = "system_path_box";
+            this.system_path_box.Size = new Size(300, 20);
+            this.system_path_box.ReadOnly = true;
+            this.browse_system_button.Location = new Point(414, 236);
+            this.browse_system_button.Name = "browse_system_button";
+            this.browse_system_button.Size = new Size(75, 23);
+            this.browse_system_button.Text = "Browse...";
+            this.browse_system_button.Click += new EventHandler(this.browse_system_button_Click);
+            this.save_system_button.Location = new Point(495, 236);
+            this.save_system_button.Name = "save_system_button";
+            this.save_system_button.Size = new Size(95, 23);
+            this.save_system_button.Text = "Save default";
+            this.save_system_button.Click += new EventHandler(this.save_system_button_Click);
+            this.flash_recovery_button.Location = new Point(12, 266);
+            this.flash_recovery_button.Name = "flash_recovery_button";
+            this.flash_recovery_button.Size = new Size(90, 23);
+            this.flash_recovery_button.Text = "Flash recovery";
+            this.flash_recovery_button.Click += new EventHandler(this.flash_recovery_button_Click);
+            this.recovery_path_box.Location = new Point(108, 267);
+            this.recovery_path_box.Name = "recovery_path_box";
+            this.recovery_path_box.Size = new Size(300, 20);
+            this.recovery_path_box.ReadOnly = true;
+            this.browse_recovery_button.Location = new Point(414, 266);
+            this.browse_recovery_button.Name = "browse_recovery_button";
+            this.browse_recovery_button.Size = new Size(75, 23);
+            this.browse_recovery_button.Text = "Browse...";
+            this.browse_recovery_button.Click += new EventHandler(this.browse_recovery_button_Click);
+            this.save_recovery_button.Location = new Point(495, 266);
+            this.save_recovery_button.Name = "save_recovery_button";
+            this.save_recovery_button.Size = new Size(95, 23);
+            this.save_recovery_button.Text = "Save default";
+            this.save_recovery_button.Click += new EventHandler(this.save_recovery_button_Click);
+            this.flash_userdata_button.Location = new Point(12, 296);
+            this.flash_userdata_button.Name = "flash_userdata_button";
+            this.flash_userdata_button.Size = new Size(90, 23);
+            this.flash_userdata_button.Text = "Flash userdata";
+            this.flash_userdata_button.Click += new EventHandler(this.flash_userdata_button_Click);
+            this.userdata_path_box.Location = new Point(108, 297);
+            this.userdata_path_box.Name = "userdata_path_box";
+            this.userdata_path_box.Size = new Size(300, 20);
+            this.userdata_path_box.ReadOnly = true;
+            this.browse_userdata_button.Location = new Point(414, 296);
+            this.browse_userdata_button.Name = "browse_userdata_button";
+            this.browse_userdata_button.Size = new Size(75, 23);
+            this.browse_userdata_button.Text = "Browse...";
+            this.browse_userdata_button.Click += new EventHandler(this.browse_userdata_button_Click);
+            this.save_userdata_button.Location = new Point(495, 296);
+            this.save_userdata_button.Name = "save_userdata_button";
+            this.save_userdata_button.Size = new Size(95, 23);
+            this.save_userdata_button.Text = "Save default";
+            this.save_userdata_button.Click += new EventHandler(this.save_userdata_button_Click);
+            this.flash_APPSBL_button.Location = new Point(12, 326);
+            this.flash_APPSBL_button.Name = "flash_APPSBL_button";
+            this.flash_APPSBL_button.Size = new Size(90, 23);
+            this.flash_APPSBL_button.Text = "Flash APPSBL";
+            this.flash_APPSBL_button.Click += new EventHandler(this.flash_APPSBL_button_Click);
+            this.APPSBL_path_box.Location = new Point(108, 327);
+            this.APPSBL_path_box.Name = "APPSBL_path_box";
+            this.APPSBL_path_box.Size = new Size(300, 20);
+            this.APPSBL_path_box.ReadOnly = true;
+            this.browse_APPSBL_button.Location = new Point(414, 326);
+            this.browse_APPSBL_button.Name = "browse_APPSBL_button";
+            this.browse_APPSBL_button.Size = new Size(75, 23);
+            this.browse_APPSBL_button.Text = "Browse...";
+            this.browse_APPSBL_button.Click += new EventHandler(this.browse_APPSBL_button_Click);
+            this.erase_button.Location = new Point(12, 356);
+            this.erase_button.Name = "erase_button";
+            this.erase_button.Size = new Size(90, 23);
+            this.erase_button.Text = "Erase";
+            this.erase_button.Click += new EventHandler(this.erase_button_Click);
+            this.erase_partition_box.Location = new Point(108, 357);
+            this.erase_partition_box.Name = "erase_partition_box";
+            this.erase_partition_box.Size = new Size(300, 21);
+            this.erase_partition_box.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.erase_partition_box.Items.AddRange(new object[] {
+            "boot",
+            "system",
+            "recovery",
+            "userdata",
+            "cache",
+            "APPSBL"});
+            this.wipe_button.Location = new Point(12, 386);
+            this.wipe_button.Name = "wipe_button";
+            this.wipe_button.Size = new Size(90, 23);
+            this.wipe_button.Text = "Wipe";
+            this.wipe_button.Click += new EventHandler(this.wipe_button_Click);
+            this.fastboot_reboot_button.Location = new Point(108, 386);
+            this.fastboot_reboot_button.Name = "fastboot_reboot_button";
+            this.fastboot_reboot_button.Size = new Size(130, 23);
+            this.fastboot_reboot_button.Text = "Reboot (fastboot)";
+            this.fastboot_reboot_button.Click += new EventHandler(this.fastboot_reboot_button_Click);
+            this.output_box.Location = new Point(12, 420);
+            this.output_box.Name = "output_box";
+            this.output_box.Size = new Size(844, 180);
+            this.output_box.Multiline = true;
+            this.output_box.ReadOnly = true;
+            this.output_box.ScrollBars = ScrollBars.Vertical;
+            this.refresh_timer.Tick += new EventHandler(this.refresh_timer_Tick);
+            this.task_worker.DoWork += new DoWorkEventHandler(this.task_worker_DoWork);
+            this.ClientSize = new Size(868, 612);
+            this.Controls.Add(this.connect_button);
+            this.Controls.Add(this.disconnect_button);
+            this.Controls.Add(this.phone_info_button);
+            this.Controls.Add(this.credits_button);
+            this.Controls.Add(this.reset_paths_button);
+            this.Controls.Add(this.status_label);
+            this.Controls.Add(this.model_label);
+            this.Controls.Add(this.device_mode_label);
+            this.Controls.Add(this.battery_level_label);
+            this.Controls.Add(this.install_button);
+            this.Controls.Add(this.install_path_box);
+            this.Controls.Add(this.browse_install_button);
+            this.Controls.Add(this.save_install_button);
+            this.Controls.Add(this.push_button);
+            this.Controls.Add(this.push_path_box);
+            this.Controls.Add(this.browse_push_button);
+            this.Controls.Add(this.save_push_button);
+            this.Controls.Add(this.push_phone_label);
+            this.Controls.Add(this.push_phone_box);
+            this.Controls.Add(this.pull_button);
+            this.Controls.Add(this.pull_path_box);
+            this.Controls.Add(this.browse_pull_button);
+            this.Controls.Add(this.save_pull_button);
+            this.Controls.Add(this.pull_phone_label);
+            this.Controls.Add(this.pull_phone_box);
+            this.Controls.Add(this.adb_reboot_button);
+            this.Controls.Add(this.adb_reboot_box);
+            this.Controls.Add(this.flash_boot_button);
+            this.Controls.Add(this.boot_path_box);
+            this.Controls.Add(this.browse_boot_button);
+            this.Controls.Add(this.save_boot_button);
+            this.Controls.Add(this.flash_system_button);
+            this.Controls.Add(this.system_path_box);
+            this.Controls.Add(this.browse_system_button);
+            this.Controls.Add(this.save_system_button);
+            this.Controls.Add(this.flash_recovery_button);
+            this.Controls.Add(this.recovery_path_box);
+            this.Controls.Add(this.browse_recovery_button);
+            this.Controls.Add(this.save_recovery_button);
+            this.Controls.Add(this.flash_userdata_button);
+            this.Controls.Add(this.userdata_path_box);
+            this.Controls.Add(this.browse_userdata_button);
+            this.Controls.Add(this.save_userdata_button);
+            this.Controls.Add(this.flash_APPSBL_button);
+            this.Controls.Add(this.APPSBL_path_box);
+            this.Controls.Add(this.browse_APPSBL_button);
+            this.Controls.Add(this.erase_button);
+            this.Controls.Add(this.erase_partition_box);
+            this.Controls.Add(this.wipe_button);
+            this.Controls.Add(this.fastboot_reboot_button);
+            this.Controls.Add(this.output_box);
+            this.Name = "Form1";
+            this.Text = "Fastboot Tools";
+            this.FormClosing += new FormClosingEventHandler(this.Form1_FormClosing);
+            this.Load += new EventHandler(this.Form1_Load);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        #endregion
+
+        private Button connect_button;
+        private Button disconnect_button;
+        private Button phone_info_button;
+        private Button credits_button;
+        private Button reset_paths_button;
+        private Label status_label;
+        private Label model_label;
+        private Label device_mode_label;
+        private Label battery_level_label;
+        private Button install_button;
+        private TextBox install_path_box;
+        private Button browse_install_button;
+        private Button save_install_button;
+        private Button push_button;
+        private TextBox push_path_box;
+        private Button browse_push_button;
+        private Button save_push_button;
+        private Label push_phone_label;
+        private TextBox push_phone_box;
+        private Button pull_button;
+        private TextBox pull_path_box;
+        private Button browse_pull_button;
+        private Button save_pull_button;
+        private Label pull_phone_label;
+        private TextBox pull_phone_box;
+        private Button adb_reboot_button;
+        private ComboBox adb_reboot_box;
+        private Button flash_boot_button;
+        private TextBox boot_path_box;
+        private Button browse_boot_button;
+        private Button save_boot_button;
+        private Button flash_system_button;
+        private TextBox system_path_box;
+        private Button browse_system_button;
+        private Button save_system_button;
+        private Button flash_recovery_button;
+        private TextBox recovery_path_box;
+        private Button browse_recovery_button;
+        private Button save_recovery_button;
+        private Button flash_userdata_button;
+        private TextBox userdata_path_box;
+        private Button browse_userdata_button;
+        private Button save_userdata_button;
+        private Button flash_APPSBL_button;
+        private TextBox APPSBL_path_box;
+        private Button browse_APPSBL_button;
+        private Button erase_button;
+        private ComboBox erase_partition_box;
+        private Button wipe_button;
+        private Button fastboot_reboot_button;
+        private TextBox output_box;
+        private Timer refresh_timer;
+        private BackgroundWorker task_worker;
+        private OpenFileDialog open_file_dialog;
+        private FolderBrowserDialog folder_dialog;
+    }
+}
