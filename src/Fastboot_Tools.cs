@@ -501,6 +501,7 @@ namespace Fastboot_Tools_Alpha
                 // adb push is given the path unquoted, so a file name containing spaces is copied
                 // to a space-free name under the relative "temp" folder first and that copy is
                 // pushed instead.
+                string source = push_path_2;
                 if (push_file_names[0].IndexOf(" ") != -1)
                 {
                     String temp_name = push_file_names[0].Replace(" ", "");
@@ -508,14 +509,14 @@ namespace Fastboot_Tools_Alpha
                     // exception is not caught here, so the timer and buttons are not restored when
                     // that happens.
                     File.Copy(push_path_2, "temp/" + temp_name);
-                    // This overwrites the user's chosen source path with the temp copy's path, and
-                    // the temp file is deleted after the push.
-                    push_path_2 = "temp/" + temp_name;
+                    // The temp copy is pushed in place of the user's chosen source path, which
+                    // stays as it was; the temp file is deleted after the push.
+                    source = "temp/" + temp_name;
                     space = true;
                 }
                 Adb.ExecuteAdbShellCommandInputString(this.device, this.shell_commands);
                 // Argument order is the local source and then the device destination.
-                this.adb_command = Adb.FormAdbCommand("push", this.push_path_2, this.push_path);
+                this.adb_command = Adb.FormAdbCommand("push", source, this.push_path);
                 results = Adb.ExecuteAdbCommand(this.adb_command);
                 // Success is judged only by the absence of "failed" in adb's output text.
                 if (results.IndexOf("failed") == -1)
@@ -528,7 +529,7 @@ namespace Fastboot_Tools_Alpha
                 }
                 if (space)
                 {
-                    File.Delete(push_path_2);
+                    File.Delete(source);
                     space = false;
                 }
             }
@@ -538,17 +539,17 @@ namespace Fastboot_Tools_Alpha
                 for (int i = 0; i < this.number_of_files; ++i)
                 {
                     output += "Pushing file " + push_file_names[i] + " to " + push_path + "... ";
+                    string source = multiple_push_paths[i];
                     if (push_file_names[i].IndexOf(" ") != -1)
                     {
                         String temp_name = push_file_names[i].Replace(" ", "");
-                        // Each entry in multiple_push_paths that needs a temp copy is replaced in
-                        // place, so the caller's array afterwards holds paths of deleted temp
-                        // files.
+                        // An entry in multiple_push_paths that needs a temp copy has the copy
+                        // pushed in its place, so the caller's array keeps the chosen paths.
                         File.Copy(multiple_push_paths[i], "temp/" + temp_name);
-                        multiple_push_paths[i] = "temp/" + temp_name;
+                        source = "temp/" + temp_name;
                         space = true;
                     }
-                    this.adb_command = Adb.FormAdbCommand("push", this.multiple_push_paths[i], this.push_path);
+                    this.adb_command = Adb.FormAdbCommand("push", source, this.push_path);
                     results = Adb.ExecuteAdbCommand(this.adb_command);
                     // For multiple files a missing path also counts as failure, which the
                     // single-file branch does not check.
@@ -562,7 +563,7 @@ namespace Fastboot_Tools_Alpha
                     }
                     if (space)
                     {
-                        File.Delete(multiple_push_paths[i]);
+                        File.Delete(source);
                         space = false;
                     }
                 }

@@ -231,7 +231,7 @@ namespace Fastboot_Tools_Alpha.Tests
         }
 
         [Test]
-        public void push_copies_a_file_whose_name_has_spaces()
+        public void push_copies_a_file_whose_name_has_spaces_twice()
         {
             connect("normal");
             string chosen = pc_file("my notes.txt", "notes");
@@ -239,8 +239,11 @@ namespace Fastboot_Tools_Alpha.Tests
             tools.p_push_file_names = new string[] { "my notes.txt" };
             tools.ps_push_path = "/sdcard/Download/";
             tools.adb_push();
-            StringAssert.EndsWith("Pushing file my notes.txt to /sdcard/Download/... successful." + new_line, tools.p_output);
+            tools.adb_push();
+            StringAssert.EndsWith("Pushing file my notes.txt to /sdcard/Download/... successful." + new_line
+                + "Pushing file my notes.txt to /sdcard/Download/... successful." + new_line, tools.p_output);
             Assert.AreEqual("notes", File.ReadAllText(on_phone("files/sdcard/Download/mynotes.txt")));
+            Assert.AreEqual(chosen, tools.ps_push_path_2);
         }
 
         [Test]
