@@ -400,7 +400,8 @@ namespace Fastboot_Tools_Alpha
         {
             credits_button_enabled = true;
             reset_paths_button_enabled = true;
-            phone_info_button_enabled = true;
+            // Phone info reads the phone through adb, so as at connect only normal mode turns it on.
+            phone_info_button_enabled = device_mode == "ONLINE";
             disconnect_button_enabled = true;
             // Saving a default path only makes sense for a single selection, so the save buttons
             // stay disabled while more than one application or file is selected.
@@ -502,13 +503,14 @@ namespace Fastboot_Tools_Alpha
                 // to a space-free name under the relative "temp" folder first and that copy is
                 // pushed instead.
                 string source = push_path_2;
-                if (push_file_names[0].IndexOf(" ") != -1)
+                if (push_file_names[0].IndexOf(" ") != -1 && File.Exists(push_path_2))
                 {
                     String temp_name = push_file_names[0].Replace(" ", "");
-                    // File.Copy throws if "temp" is missing or the copy already exists, and the
-                    // exception is not caught here, so the timer and buttons are not restored when
-                    // that happens.
-                    File.Copy(push_path_2, "temp/" + temp_name);
+                    // A missing source is pushed as it is, so adb reports it; a copy left from an
+                    // earlier push is overwritten. File.Copy still throws if "temp" is missing, and
+                    // the exception is not caught here, so the timer and buttons are not restored
+                    // when that happens.
+                    File.Copy(push_path_2, "temp/" + temp_name, true);
                     // The temp copy is pushed in place of the user's chosen source path, which
                     // stays as it was; the temp file is deleted after the push.
                     source = "temp/" + temp_name;
@@ -518,8 +520,9 @@ namespace Fastboot_Tools_Alpha
                 // Argument order is the local source and then the device destination.
                 this.adb_command = Adb.FormAdbCommand("push", source, this.push_path);
                 results = Adb.ExecuteAdbCommand(this.adb_command);
-                // Success is judged only by the absence of "failed" in adb's output text.
-                if (results.IndexOf("failed") == -1)
+                // Success is judged by the absence of "failed" and of a missing path in adb's
+                // output text.
+                if (results.IndexOf("failed") == -1 && results.IndexOf("No such file or directory") == -1)
                 {
                     output += "successful." + Environment.NewLine;
                 }
@@ -540,19 +543,18 @@ namespace Fastboot_Tools_Alpha
                 {
                     output += "Pushing file " + push_file_names[i] + " to " + push_path + "... ";
                     string source = multiple_push_paths[i];
-                    if (push_file_names[i].IndexOf(" ") != -1)
+                    if (push_file_names[i].IndexOf(" ") != -1 && File.Exists(multiple_push_paths[i]))
                     {
                         String temp_name = push_file_names[i].Replace(" ", "");
                         // An entry in multiple_push_paths that needs a temp copy has the copy
                         // pushed in its place, so the caller's array keeps the chosen paths.
-                        File.Copy(multiple_push_paths[i], "temp/" + temp_name);
+                        File.Copy(multiple_push_paths[i], "temp/" + temp_name, true);
                         source = "temp/" + temp_name;
                         space = true;
                     }
                     this.adb_command = Adb.FormAdbCommand("push", source, this.push_path);
                     results = Adb.ExecuteAdbCommand(this.adb_command);
-                    // For multiple files a missing path also counts as failure, which the
-                    // single-file branch does not check.
+                    // As for a single file, a missing path also counts as failure.
                     if (results.IndexOf("failed") == -1 && results.IndexOf("No such file or directory") == -1)
                     {
                         output += "successful." + Environment.NewLine;
@@ -841,11 +843,17 @@ namespace Fastboot_Tools_Alpha
             fastboot_enabled = false;
             background.Stop();
             this.fastboot_command = Fastboot.FormFastbootCommand("-w");
-            // The wipe's output is not read, so success is always reported regardless of what
-            // fastboot did.
-            Fastboot.ExecuteFastbootCommandNoReturn(this.fastboot_command);
+            // The wipe is judged as flash and erase are, by fastboot's text output.
+            string results = Fastboot.ExecuteFastbootCommand(this.fastboot_command);
 
-            output += "Erasing userdata and cache successful" + Environment.NewLine;
+            if (results.IndexOf("error") == -1 && results.IndexOf("FAILED") == -1)
+            {
+                output += "Erasing userdata and cache successful" + Environment.NewLine;
+            }
+            else
+            {
+                output += "Erasing userdata and cache failed." + Environment.NewLine;
+            }
             background.Start();
             fastboot_enabled = true;
         }
@@ -891,11 +899,9 @@ namespace Fastboot_Tools_Alpha
                         this.adb_command = Adb.FormAdbCommand("devices");
                         this.adb_device_check = Adb.ExecuteAdbCommand(adb_command);
 
-                        // The 29-character length is compared against the whole "adb devices"
-                        // output, so this check depends on that output's exact text and line
-                        // endings; any other listing, including a different adb version or an
-                        // extra blank line, is treated as a connected device.
-                        if (adb_device_check.Length == 29)
+                        // adb lists each device as its serial, a tab and its state, so a listing
+                        // without a tab has no device, whatever its line endings or notices.
+                        if (adb_device_check.IndexOf('\t') == -1)
                         {
                             device_disconnect();
                         }

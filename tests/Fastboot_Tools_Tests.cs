@@ -247,7 +247,7 @@ namespace Fastboot_Tools_Alpha.Tests
         }
 
         [Test]
-        public void push_of_several_files_tells_each_result()
+        public void push_of_several_files_tells_each_result_twice()
         {
             connect("normal");
             tools.p_multiple_push_paths = new string[] { pc_file("a b.txt", "a"), Path.Combine(pc, "missing.txt") };
@@ -256,9 +256,12 @@ namespace Fastboot_Tools_Alpha.Tests
             tools.ps_push_path_2 = tools.p_multiple_push_paths[0];
             tools.ps_push_path = "/sdcard/";
             tools.adb_push();
-            StringAssert.EndsWith("Pushing file a b.txt to /sdcard/... successful." + new_line
-                + "Pushing file missing.txt to /sdcard/... failed." + new_line, tools.p_output);
+            tools.adb_push();
+            string results = "Pushing file a b.txt to /sdcard/... successful." + new_line
+                + "Pushing file missing.txt to /sdcard/... failed." + new_line;
+            StringAssert.EndsWith(results + results, tools.p_output);
             Assert.AreEqual("a", File.ReadAllText(on_phone("files/sdcard/ab.txt")));
+            Assert.AreEqual(Path.Combine(pc, "a b.txt"), tools.p_multiple_push_paths[0]);
         }
 
         [TestCase("notes.txt", "successful.")]
@@ -366,6 +369,7 @@ namespace Fastboot_Tools_Alpha.Tests
         [Test]
         public void buttons_are_off_during_a_task_and_save_push_stays_off_for_several_files()
         {
+            connect("normal");
             tools.p_number_of_files = 2;
             tools.disable_buttons_when_doing_task();
             Assert.IsFalse(tools.p_credits_button_enabled || tools.p_reset_paths_button_enabled
